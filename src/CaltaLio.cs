@@ -186,37 +186,50 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
                 if (!LicenseManager.Instance.ValidateKey("ActiveHierarchyWebPart"))
                     throw new LicenseException("<strong><u>Your trial license has expired.</u> Please purchase a valid license from http://www.sitehierarchyvendor.example/ if you wish to continue using this product.</strong>");
 
+                CreateHierarchyControls();
+            }
+            catch (Exception e)
+            {
+                ArkUI.Instance.PrintException(this, e);
+            }
+        }
 
-                string RawXml;
-                switch (this.SiteType)
-                {
-                    case SiteTypeEnum.All:
-                        // Four non-breaking spaces are passed only for FourSpaces with Links or
-                        // DropDown. Buttons, Tree and Custom always get an empty indent.
-                        RawXml = ArkContext.Instance.GetAllSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
-                        break;
-                    case SiteTypeEnum.Children:
-                        RawXml = ArkContext.Instance.GetChildSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
-                        break;
-                    // Any other SiteType value falls back to the all-sites feed.
-                    default:
-                        RawXml = ArkContext.Instance.GetAllSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
-                        break;
-                }
+        /// <summary>
+        /// Builds the part's controls for the chosen display type. CreateChildControls calls it
+        /// once the license check has passed.
+        /// </summary>
+        protected void CreateHierarchyControls()
+        {
+            string RawXml;
+            switch (this.SiteType)
+            {
+                case SiteTypeEnum.All:
+                    // Four non-breaking spaces are passed only for FourSpaces with Links or
+                    // DropDown. Buttons, Tree and Custom always get an empty indent.
+                    RawXml = ArkContext.Instance.GetAllSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
+                    break;
+                case SiteTypeEnum.Children:
+                    RawXml = ArkContext.Instance.GetChildSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
+                    break;
+                // Any other SiteType value falls back to the all-sites feed.
+                default:
+                    RawXml = ArkContext.Instance.GetAllSiteListFeed(!ExcludeThis, ParsedMaxDepth, ((IndentStr == StandardIndent.FourSpaces.ToString() && (DisplayType == DisplayTypeEnum.Links || DisplayType == DisplayTypeEnum.DropDown)) ? "&#160;&#160;&#160;&#160;" : ""));
+                    break;
+            }
 
-                if (this.DisplayType == DisplayTypeEnum.Tree)
-                {
-                    TreeView tv = new TreeView();
-                    tv.Nodes.Add(new TreeNode("This Site"));
+            if (this.DisplayType == DisplayTypeEnum.Tree)
+            {
+                TreeView tv = new TreeView();
+                tv.Nodes.Add(new TreeNode("This Site"));
 
-                    XmlDataSource xds = new XmlDataSource();
-                    xds.EnableCaching = false;
-                    xds.Data = RawXml;
-                    // Turns the flat row list into nested items. A row is top level when no row in
-                    // the feed has its ParentUrl as Url, so a site whose parent was excluded or
-                    // cut by depth still shows. Example: rows /a (parent /) and /a/b (parent /a)
-                    // give /a with /a/b beneath it.
-                    xds.Transform = @"
+                XmlDataSource xds = new XmlDataSource();
+                xds.EnableCaching = false;
+                xds.Data = RawXml;
+                // Turns the flat row list into nested items. A row is top level when no row in
+                // the feed has its ParentUrl as Url, so a site whose parent was excluded or
+                // cut by depth still shows. Example: rows /a (parent /) and /a/b (parent /a)
+                // give /a with /a/b beneath it.
+                xds.Transform = @"
 <xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>
 <xsl:template match='/'>
   <items>
@@ -248,50 +261,53 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
 </xsl:template>
 </xsl:stylesheet>
                     ";
-                    tv.DataSource = xds;
-                    tv.DataBindings.Add(new TreeNodeBinding()
-                    {
-                        TextField = "Title",
-                        DataMember = "item",
-                        ValueField = "Url",
-                        NavigateUrlField = "Url",
-                        SelectAction = TreeNodeSelectAction.Select
-                    });
-                    // The <items> wrapper binds to a node of its own. The loop below lifts its
-                    // children up and drops it.
-                    tv.DataBindings.Add(new TreeNodeBinding()
-                    {
-                        DataMember = "items"
-                    });
-                    tv.DataBind();
-                    // Walking backwards keeps index i on the original node, because lifted
-                    // children are appended past it and never revisited. Every node present before
-                    // the loop is removed, so only the lifted children remain, added last child
-                    // first.
-                    for (int i = tv.Nodes.Count - 1; i >= 0; i--)
-                    {
-                        for (int j = tv.Nodes[i].ChildNodes.Count - 1; j >= 0; j--)
-                        {
-                            tv.Nodes.Add(tv.Nodes[i].ChildNodes[j]);
-                        }
-                        tv.Nodes.RemoveAt(i);
-                    }
-
-                    // NodeStyle sets one image for every node. IconTypeEnum.None leaves it unset.
-                    if (IconType == IconTypeEnum.Standard)
-                        tv.NodeStyle.ImageUrl = "/_layouts/images/folder.gif";
-                    if (IconType == IconTypeEnum.Custom)
-                        tv.NodeStyle.ImageUrl = this.CustomSiteIcon;
-
-                    this.Controls.Add(tv);
-                }
-                else 
+                tv.DataSource = xds;
+                tv.DataBindings.Add(new TreeNodeBinding()
                 {
-                    string xslt;
-                    switch (this.DisplayType)
+                    TextField = "Title",
+                    DataMember = "item",
+                    ValueField = "Url",
+                    NavigateUrlField = "Url",
+                    SelectAction = TreeNodeSelectAction.Select
+                });
+                // The <items> wrapper binds to a node of its own. The loop below lifts its
+                // children up and drops it.
+                tv.DataBindings.Add(new TreeNodeBinding()
+                {
+                    DataMember = "items"
+                });
+                tv.DataBind();
+                // Walking backwards keeps index i on the original node, because lifted
+                // children are inserted right after it and never revisited. Every node present
+                // before the loop is removed, so only the lifted children remain, in the feed's
+                // order. Each child is taken out of its old parent first, as Mono's
+                // TreeNodeCollection.Add does not do that itself.
+                for (int i = tv.Nodes.Count - 1; i >= 0; i--)
+                {
+                    for (int j = tv.Nodes[i].ChildNodes.Count - 1; j >= 0; j--)
                     {
-                        case DisplayTypeEnum.Links:
-                            xslt = @"
+                        TreeNode child = tv.Nodes[i].ChildNodes[j];
+                        tv.Nodes[i].ChildNodes.RemoveAt(j);
+                        tv.Nodes.AddAt(i + 1, child);
+                    }
+                    tv.Nodes.RemoveAt(i);
+                }
+
+                // NodeStyle sets one image for every node. IconTypeEnum.None leaves it unset.
+                if (IconType == IconTypeEnum.Standard)
+                    tv.NodeStyle.ImageUrl = "/_layouts/images/folder.gif";
+                if (IconType == IconTypeEnum.Custom)
+                    tv.NodeStyle.ImageUrl = this.CustomSiteIcon;
+
+                this.Controls.Add(tv);
+            }
+            else 
+            {
+                string xslt;
+                switch (this.DisplayType)
+                {
+                    case DisplayTypeEnum.Links:
+                        xslt = @"
 <xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>
 <xsl:template match='/'>
   <xsl:for-each select='/rowset/row/fields'>
@@ -302,12 +318,12 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
 </xsl:template>
 </xsl:stylesheet>
                     ";
-                            break;
-                        case DisplayTypeEnum.DropDown:
-                            // The select id includes UniqueID so several instances on one page
-                            // don't collide. The blank first option means picking any real site
-                            // counts as a change and navigates.
-                            xslt = @"
+                        break;
+                    case DisplayTypeEnum.DropDown:
+                        // The select id includes UniqueID so several instances on one page
+                        // don't collide. The blank first option means picking any real site
+                        // counts as a change and navigates.
+                        xslt = @"
 <xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>
 <xsl:template match='/'>
   <select id='Select_" + this.UniqueID + @"' onchange=""window.location = document.getElementById('Select_" + this.UniqueID + @"').options[document.getElementById('Select_" + this.UniqueID + @"').selectedIndex].value"">
@@ -321,11 +337,11 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
 </xsl:template>
 </xsl:stylesheet>
                     ";
-                            break;
-                        case DisplayTypeEnum.Buttons:
-                            // The URL is held in data-url and read on click rather than written
-                            // into the script text.
-                            xslt = @"
+                        break;
+                    case DisplayTypeEnum.Buttons:
+                        // The URL is held in data-url and read on click rather than written
+                        // into the script text.
+                        xslt = @"
 <xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>
 <xsl:template match='/'>
   <xsl:for-each select='/rowset/row/fields'>
@@ -336,12 +352,12 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
 </xsl:template>
 </xsl:stylesheet>
                     ";
-                            break;
-                        case DisplayTypeEnum.Custom:
-                            xslt = this.CustomXSLT;
-                            break;
-                        default:
-                            xslt = @"
+                        break;
+                    case DisplayTypeEnum.Custom:
+                        xslt = this.CustomXSLT;
+                        break;
+                    default:
+                        xslt = @"
 <xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>
 <xsl:template match='/'>
   <xsl:for-each select='/rowset/row/fields'>
@@ -352,17 +368,11 @@ OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
 </xsl:template>
 </xsl:stylesheet>
                     ";
-                            break;
-                    }
-                    // Each non-tree style emits its transform output as raw markup.
-                    this.Controls.Add(new LiteralControl(ArkContext.Instance.Transform(RawXml, xslt)));
-                 
+                        break;
                 }
-
-            }
-            catch (Exception e)
-            {
-                ArkUI.Instance.PrintException(this, e);
+                // Each non-tree style emits its transform output as raw markup.
+                this.Controls.Add(new LiteralControl(ArkContext.Instance.Transform(RawXml, xslt)));
+             
             }
         }
     
