@@ -156,11 +156,12 @@ OnClickIconType('" + this.MyWebPart.IconType.ToString() + @"');
             // An empty field falls back to the same image the Standard icon option uses.
             this.MyWebPart.CustomSiteIcon = (ctlCustomSiteIcon.Text == "" ? "/_layouts/images/folder.gif" : ctlCustomSiteIcon.Text);
 
-            // Re-runs the toggle so the XSLT, indentation and icon rows show or hide for the newly
-            // saved display type.
+            // Re-runs the toggles so the XSLT, indentation, icon and custom icon rows show or hide
+            // for the newly saved display and icon types.
             this.Controls.Add(new LiteralControl (@"
 <script language='javascript' type='text/javascript'>
 OnClickDisplayType('" + this.MyWebPart.DisplayType.ToString() + @"');
+OnClickIconType('" + this.MyWebPart.IconType.ToString() + @"');
 </script>
             "));
             ctlCustomXSLT.Text = MyWebPart.CustomXSLT;
