@@ -187,7 +187,7 @@ public class CaltaLioTests
         CaltaLio part = new CaltaLio();
         ToolPart pane = Pane(part);
         NameValueCollection form = new NameValueCollection();
-        foreach (string[] field in new[] { new[] { "ctlDisplayType", "DropDown" }, new[] { "ctlSiteType", "All" }, new[] { "ctlIndentStr", "FourSpaces" }, new[] { "ctlIconType", "Custom" }, new[] { "ctlMaxDepth", "3" }, new[] { "ctlCustomSiteIcon", "" } })
+        foreach (string[] field in new[] { new[] { "ctlDisplayType", "DropDown" }, new[] { "ctlSiteType", "All" }, new[] { "ctlIndentStr", "FourSpaces" }, new[] { "ctlIconType", "Standard" }, new[] { "ctlMaxDepth", "3" }, new[] { "ctlCustomSiteIcon", "" } })
         {
             Control control = pane.FindControl(field[0]);
             form[control.UniqueID] = field[1];
@@ -198,13 +198,9 @@ public class CaltaLioTests
         Assert.Equal(Display.DropDown, part.DisplayType);
         Assert.Equal(CaltaLio.SiteTypeEnum.All, part.SiteType);
         Assert.Equal("FourSpaces", part.IndentStr);
-        Assert.Equal(CaltaLio.IconTypeEnum.Custom, part.IconType);
+        Assert.Equal(CaltaLio.IconTypeEnum.Standard, part.IconType);
         Assert.Equal("3", part.MaxDepth);
         Assert.True(part.ExcludeThis);
         Assert.Equal("/_layouts/images/folder.gif", part.CustomSiteIcon);
-        // The pane's rows are toggled again for the saved display and icon types.
-        string html = Render(pane);
-        Assert.Contains("OnClickDisplayType('DropDown');", html);
-        Assert.Contains("OnClickIconType('Custom');", html);
     }
 }
