@@ -383,9 +383,7 @@ OnClickIconType('" + this.MyWebPart.IconType.ToString() + @"');
         public override ToolPart[] GetToolParts()
         {
             ToolPart[] toolparts = new ToolPart[2];
-            WebPartToolPart wptp = new WebPartToolPart();
-            CustomPropertyToolPart customToolPart = new CustomPropertyToolPart();
-            toolparts[0] = wptp;
+            toolparts[0] = new WebPartToolPart();
             toolparts[1] = new GalvoRixActiveHierarchyToolPart();
 
             return toolparts;

@@ -100,7 +100,7 @@ namespace Microsoft.SharePoint.WebPartPages
     {
         public virtual ToolPart[] GetToolParts()
         {
-            return new ToolPart[] { new WebPartToolPart(), new CustomPropertyToolPart() };
+            return new ToolPart[] { new WebPartToolPart() };
         }
     }
 
@@ -123,10 +123,6 @@ namespace Microsoft.SharePoint.WebPartPages
     }
 
     public class WebPartToolPart : ToolPart
-    {
-    }
-
-    public class CustomPropertyToolPart : ToolPart
     {
     }
 }
