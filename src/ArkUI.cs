@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 namespace GalvoRix
 {
     /// <summary>
-    /// Builds the fields of ArkUI's settings panes and shows errors in place of a part.
+    /// Builds the fields of the settings panes and shows errors in place of a part.
     /// </summary>
     public class ArkUI
     {
@@ -46,7 +46,7 @@ namespace GalvoRix
         }
 
         /// <summary>
-        /// The script shared by ArkUI's panes. Each pane's own script finds its wrappers by
+        /// The script shared by the settings panes. Each pane's own script finds its wrappers by
         /// getElementById, which older browsers offer only as document.all.
         /// </summary>
         public void AddJavaScript(Control parent)
